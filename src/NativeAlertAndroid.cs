@@ -1,0 +1,52 @@
+using UnityEngine;
+
+public class NativeAlertAndroid : INativeAlert
+{
+	private class DialogOnClickHandler : AndroidJavaProxy
+	{
+		private AndroidJavaObject activity;
+		private AndroidJavaObject builder;
+		private NativeAlertCallbackButtonClicked callback;
+
+		public DialogOnClickHandler(AndroidJavaObject activity, AndroidJavaObject builder, NativeAlertCallbackButtonClicked callback) : base("android.content.DialogInterface$OnClickListener")
+		{
+			this.activity = activity;
+			this.builder = builder;
+			this.callback = callback;
+		}
+
+		public void onClick(AndroidJavaObject dialog, int which)
+		{
+			Debug.LogFormat("onClick. which={0}", which);
+			this.callback(which == Positive ? 0 : 1);
+			this.activity.Dispose();
+			this.builder.Dispose();
+		}
+	}
+
+	private const int Positive = -1;
+	private const int Neative = -2;
+
+	public void ShowAlert(string message,
+						  string positiveButtonText,
+						  string negativeButtonText,
+						  NativeAlertCallbackButtonClicked callback,
+						  bool highlightNegativeButton)
+	{
+		AndroidJavaObject activity;
+		using (var UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		{
+			activity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+		}
+		var builder = new AndroidJavaObject("android.app.AlertDialog$Builder", new object[] { activity });
+		var onClickHandler = new DialogOnClickHandler(activity, builder, callback);
+		builder.Call<AndroidJavaObject>("setMessage", new object[] { message });
+		builder.Call<AndroidJavaObject>("setCancelable", new object[] { true });
+		builder.Call<AndroidJavaObject>("setPositiveButton", new object[] { positiveButtonText, onClickHandler});
+		builder.Call<AndroidJavaObject>("setNegativeButton", new object[] { negativeButtonText, onClickHandler });
+
+		activity.Call("runOnUiThread", new object[] { new AndroidJavaRunnable(() => {
+			builder.Call<AndroidJavaObject>("show", new object[] { });
+		}) });
+	}
+}
