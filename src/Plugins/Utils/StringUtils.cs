@@ -27,7 +27,7 @@ namespace Plugins.Utils
 			return nativeUtf8;
 		}
 
-		public static string GetStringFromNativeUtf8(IntPtr nativeUtf8)
+		public static string GetStringFromNativeUtf8(this IntPtr nativeUtf8)
 		{
 			if (nativeUtf8 == IntPtr.Zero)
 			{
