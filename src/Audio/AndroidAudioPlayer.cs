@@ -33,7 +33,7 @@ namespace Audio
 		{
 			get
 			{
-				return player == null || player.Call<bool>("isPlaying");
+				return player != null && player.Call<bool>("isPlaying");
 			}
 		}
 
