@@ -20,7 +20,7 @@ namespace Plugins
 
 		private static string GetIDFA()
 		{
-			return null;
+			return Plugins.Utils.StringUtils.GetStringFromNativeUtf8(IOSGetIDFA());
 		}
 	}
 }

@@ -67,6 +67,10 @@ namespace Plugins
 			instance = this;
 			this.mainThreadId = Thread.CurrentThread.ManagedThreadId;
 			this.beginInvokeOnMainThread = beginInvokeOnMainThread;
+			IOSSetApplicationDidEnterBackgroundCallback(OnApplicationDidEnterBackground);
+			IOSSetApplicationDidBecomeActiveCallback(OnApplicationDidBecomeActive);
+			IOSSetApplicationWillTerminateCallback(OnApplicationWillTerminate);
+			IOSSetApplicationOpenURLCallback(OnApplicationOpenURLCallback);
 		}
 
 		private static void Log(string message)
@@ -148,21 +152,23 @@ namespace Plugins
 
 		public void SubscribeToLocalNotifications()
 		{
+			IOSSetUserNotificationSettingsCallback(OnUserNotificationSettingsChanged);
+			IOSSetApplicationDidReceiveLocalNotificationCallback(OnApplicationDidReceiveLocalNotification);
 		}
 
 		public string GetLaunchLocalNotificationUserInfo()
 		{
-			return null;
+			return Plugins.Utils.StringUtils.GetStringFromNativeUtf8(IOSGetLaunchLocalNotificationUserInfo());
 		}
 
 		public string GetOpenUrlSourceApplication()
 		{
-			return null;
+			return Plugins.Utils.StringUtils.GetStringFromNativeUtf8(IOSGetSourceApplication());
 		}
 
 		public int GetSafeAreaInset(Edge edge)
 		{
-			return 0;
+			return IOSGetSafeAreaInset((int)edge);
 		}
 	}
 }

@@ -11,7 +11,7 @@ namespace Plugins
         
         public static string GetBase64EncodedAppStoreReceipt()
         {
-            return null;
+            return Plugins.Utils.StringUtils.GetStringFromNativeUtf8(IOSNSBundle_GetBase64EncodedAppStoreReceipt());
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Plugins.Utils;
 using UnityEngine;
 
 namespace Plugins
@@ -41,41 +42,63 @@ namespace Plugins
 
 		public void SetApplicationIconBadgeNumber(int applicationIconBadgeNumber)
 		{
+			IOSUIApplication_SetApplicationIconBadgeNumber(applicationIconBadgeNumber);
 		}
 
 		public void CancelAllLocalNotifications()
 		{
+			IOSUIApplication_CancelAllLocalNotifications();
 		}
 
 		public void ScheduleLocalNotification(string userInfoJson, string alertBody, float afterSeconds, int applicationIconBadgeNumber = 0)
 		{
+			IntPtr userInfoJsonPtr = StringUtils.AllocNativeUtf8FromString(userInfoJson);
+			IntPtr alertBodyPtr = StringUtils.AllocNativeUtf8FromString(alertBody);
+			IOSUIApplication_ScheduleLocalNotification(userInfoJsonPtr, alertBodyPtr, afterSeconds, applicationIconBadgeNumber);
+			Marshal.FreeHGlobal(userInfoJsonPtr);
+			Marshal.FreeHGlobal(alertBodyPtr);
 		}
 
 		public void PrintLocalNotifications()
 		{
+			IOSUIApplication_PrintLocalNotifications();
 		}
 
 		public bool IsApplicationStateInactive()
 		{
-			return false;
+			return IOSUIApplication_IsApplicationStateInactive();
 		}
 
 		public bool CanOpenUrl(string url)
 		{
-			return false;
+			IntPtr urlPtr = StringUtils.AllocNativeUtf8FromString(url);
+			bool canOpenUrl = IOSUIApplication_CanOpenUrl(urlPtr);
+			Marshal.FreeHGlobal(urlPtr);
+			return canOpenUrl;
 		}
 
 		public void OpenUrl(string url)
 		{
+			IntPtr urlPtr = StringUtils.AllocNativeUtf8FromString(url);
+			IOSUIApplication_OpenUrl(urlPtr);
+			Marshal.FreeHGlobal(urlPtr);
 		}
 
 		public void CancelLocalNotification(string userInfoKey, string userInfoValue)
 		{
+			IntPtr userInfoKeyPtr = StringUtils.AllocNativeUtf8FromString(userInfoKey);
+			IntPtr userInfoValuePtr = StringUtils.AllocNativeUtf8FromString(userInfoValue);
+			IOSUIApplication_CancelLocalNotification(userInfoKeyPtr, userInfoValuePtr);
+			Marshal.FreeHGlobal(userInfoKeyPtr);
+			Marshal.FreeHGlobal(userInfoValuePtr);
 		}
 
 		public string GetActiveLocalNotificationsUserInfoValues(string userInfoKey)
 		{
-			return "[]";
+			IntPtr userInfoKeyPtr = StringUtils.AllocNativeUtf8FromString(userInfoKey);
+			string values = StringUtils.GetStringFromNativeUtf8(IOSUIApplication_GetActiveLocalNotificationsUserInfoValues(userInfoKeyPtr));
+			Marshal.FreeHGlobal(userInfoKeyPtr);
+			return values;
 		}
 	}
 }

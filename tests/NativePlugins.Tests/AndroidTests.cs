@@ -97,6 +97,7 @@ namespace NativePlugins.Tests
 
 		[Theory]
 		[InlineData(false)]
+		[InlineData(true)]
 		public void UnityAdsShowReadyPlacements(bool ios)
 		{
 			IUnityAds ads = ios ? new UnityAdsIOS(a => a()) : new UnityAdsAndroid(a => a());
