@@ -118,7 +118,6 @@ public static class Program
 		editorGameCenter.AuthenticateWithUI(() => Console.WriteLine("editor player: " + editorGameCenter.LocalPlayerAlias));
 		alert = new NativeAlertDummy();
 		alert.ShowAlert("Leave the battle?", "Leave", "Stay", answered, false);
-		GC.KeepAlive(answered);
 		return 0;
 	}
 

@@ -30,8 +30,6 @@ namespace Android
 			Last = this;
 		}
 
-		public int StreamType { get; private set; }
-
 		public string DataSource { get; private set; }
 
 		public bool Looping { get; private set; }
@@ -40,9 +38,11 @@ namespace Android
 
 		public float RightVolume { get; private set; } = 1;
 
+		/// <summary>
+		/// There is no sound device, so every stream type plays alike.
+		/// </summary>
 		public void setAudioStreamType(int streamType)
 		{
-			StreamType = streamType;
 		}
 
 		public void reset()
