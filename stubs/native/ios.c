@@ -277,9 +277,14 @@ void IOSAppStoreBillingRestoreCompletedTransactions(void)
 
 typedef void (*ad_finished_callback)(const char* placementId, int shown);
 
-static string_callback ad_ready, ad_started;
+static string_callback ad_ready, ad_started, ad_clicked;
 static ad_finished_callback ad_finished;
-static int ads_initialized;
+static int ads_initialized, user_clicks_ads;
+
+void SetUserClicksAds(int clicks)
+{
+	user_clicks_ads = clicks;
+}
 
 int IOSUnityAdsIsSupported(void)
 {
@@ -291,6 +296,7 @@ void IOSUnityAdsInitialize(string_callback ready, string_callback started, ad_fi
 	ad_ready = ready;
 	ad_started = started;
 	ad_finished = finished;
+	ad_clicked = clicked;
 	ads_initialized = 1;
 	ad_ready("video");
 	ad_ready("rewardedVideo");
@@ -311,6 +317,10 @@ void IOSUnityAdsShowAd(const char* placementId)
 	if (ready)
 	{
 		ad_started(placementId);
+		if (user_clicks_ads)
+		{
+			ad_clicked(placementId);
+		}
 	}
 	ad_finished(placementId, ready);
 }

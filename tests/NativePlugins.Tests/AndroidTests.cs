@@ -4,6 +4,7 @@ using System.IO;
 using Android;
 using Audio;
 using Leaderboards;
+using Native;
 using Plugins.Utils;
 using UnityAds;
 using Xunit;
@@ -112,6 +113,19 @@ namespace NativePlugins.Tests
 			Assert.Equal(ios ? null : "rewardedVideo", ads.GetPendingRewardPlacementId());
 			ads.ShowAd("banner");
 			Assert.Equal(new[] { "ready video", "ready rewardedVideo", "started rewardedVideo", "finished rewardedVideo True", "finished banner False" }, events);
+			Action<bool> setUserClicksAds = ios ? NativeDevice.SetUserClicksAds : clicks => UnityAdsListner.UserClicksAds = clicks;
+			ads.AdClicked += placement => events.Add("clicked " + placement);
+			events.Clear();
+			setUserClicksAds(true);
+			try
+			{
+				ads.ShowAd("video");
+			}
+			finally
+			{
+				setUserClicksAds(false);
+			}
+			Assert.Equal(new[] { "started video", "clicked video", "finished video True" }, events);
 		}
 
 		[Fact]

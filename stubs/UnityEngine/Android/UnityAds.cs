@@ -1,8 +1,9 @@
 /*
  * Stand-in for the ads SDK (com.unity3d.ads.UnityAds) and the ad network behind it, as the game's
  * Java ads listener sees them: init makes the placements "video" and "rewardedVideo" ready; showing
- * a ready placement runs to completion and leaves it as the pending reward. Each event sets the
- * callback data, then runs the game's runnable.
+ * a ready placement runs to completion and leaves it as the pending reward; the host sets
+ * UserClicksAds for the device's user to click the ads shown. Each event sets the callback data,
+ * then runs the game's runnable.
  */
 namespace Android
 {
@@ -20,6 +21,8 @@ namespace Android
 	public class UnityAdsListner
 	{
 		private static readonly string[] Placements = { "video", "rewardedVideo" };
+
+		public static bool UserClicksAds;
 
 		private readonly HashSet<string> ready = new HashSet<string>();
 		private AndroidJavaRunnable runnable;
@@ -57,6 +60,10 @@ namespace Android
 				return;
 			}
 			Raise("AdsStart", placementId, null);
+			if (UserClicksAds)
+			{
+				Raise("AdsClick", placementId, null);
+			}
 			pendingRewardPlacementId = placementId;
 			Raise("AdsFinish", placementId, "COMPLETED");
 		}

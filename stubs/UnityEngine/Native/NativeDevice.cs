@@ -31,6 +31,12 @@ namespace Native
 		[DllImport(IOS)]
 		public static extern void SetStoreProduct(string productId, string price, string currency, string locale);
 
+		/// <summary>
+		/// Whether the user clicks each ad shown from then on.
+		/// </summary>
+		[DllImport(IOS)]
+		public static extern void SetUserClicksAds(bool clicks);
+
 		[DllImport(IOS)]
 		public static extern void ExpireBackgroundTime();
 
