@@ -24,6 +24,14 @@ static void replace(char** to, const char* from)
 	*to = from ? strdup(from) : NULL;
 }
 
+static void call(void_callback cb)
+{
+	if (cb)
+	{
+		cb();
+	}
+}
+
 /* Crash */
 
 void NativeCrash(void)
@@ -87,14 +95,6 @@ static signature_callback gc_signature_generated;
 static char gc_id[256], gc_alias[256], gc_display_name[256];
 static int gc_has_account, gc_signed_in, gc_login_view;
 
-static void gc_call_auth_changed(void)
-{
-	if (gc_auth_changed)
-	{
-		gc_auth_changed();
-	}
-}
-
 void IOSGameCenterInit(void_callback authChanged, signature_callback signatureGenerated)
 {
 	gc_auth_changed = authChanged;
@@ -110,7 +110,7 @@ void IOSGameCenterDestroy(void)
 void IOSGameCenterAuthenticateWithoutUI(void)
 {
 	gc_login_view = !gc_signed_in;
-	gc_call_auth_changed();
+	call(gc_auth_changed);
 }
 
 int IOSGameCenterHasLoginViewController(void)
@@ -123,7 +123,7 @@ void IOSGameCenterShowLoginView(void)
 {
 	gc_login_view = 0;
 	gc_signed_in = gc_has_account;
-	gc_call_auth_changed();
+	call(gc_auth_changed);
 }
 
 int IOSGameCenterIsAuthenticated(void)
@@ -280,11 +280,6 @@ typedef void (*ad_finished_callback)(const char* placementId, int shown);
 static string_callback ad_ready, ad_started, ad_clicked;
 static ad_finished_callback ad_finished;
 static int ads_initialized, user_clicks_ads;
-
-void SetUserClicksAds(int clicks)
-{
-	user_clicks_ads = clicks;
-}
 
 int IOSUnityAdsIsSupported(void)
 {
@@ -577,14 +572,6 @@ int IOSGetSafeAreaInset(int sideIndex)
 
 /* Controls: what a user or iOS does */
 
-static void call(void_callback cb)
-{
-	if (cb)
-	{
-		cb();
-	}
-}
-
 /* The device's Game Center account: playerId NULL for none. */
 void SetGameCenterAccount(const char* playerId, const char* alias, const char* displayName, int signedIn)
 {
@@ -593,7 +580,7 @@ void SetGameCenterAccount(const char* playerId, const char* alias, const char* d
 	copy(gc_id, sizeof gc_id, playerId);
 	copy(gc_alias, sizeof gc_alias, alias);
 	copy(gc_display_name, sizeof gc_display_name, displayName);
-	gc_call_auth_changed();
+	call(gc_auth_changed);
 }
 
 /* Puts a product into the App Store's catalogue, or replaces it. */
@@ -613,6 +600,12 @@ void SetStoreProduct(const char* productId, const char* price, const char* curre
 	copy(products[p].price, sizeof products[p].price, price);
 	copy(products[p].currency, sizeof products[p].currency, currency);
 	copy(products[p].locale, sizeof products[p].locale, locale);
+}
+
+/* Whether the user clicks each ad shown from then on. */
+void SetUserClicksAds(int clicks)
+{
+	user_clicks_ads = clicks;
 }
 
 /* Background time runs out: every task still running expires. */
