@@ -24,6 +24,22 @@ public class NativeAlertAndroid : INativeAlert
 		}
 	}
 
+	private class DialogOnCancelHandler : AndroidJavaProxy
+	{
+		private DialogOnClickHandler onClickHandler;
+
+		public DialogOnCancelHandler(DialogOnClickHandler onClickHandler) : base("android.content.DialogInterface$OnCancelListener")
+		{
+			this.onClickHandler = onClickHandler;
+		}
+
+		// Back button or a tap outside the dialog: answered as the negative button.
+		public void onCancel(AndroidJavaObject dialog)
+		{
+			this.onClickHandler.onClick(dialog, Neative);
+		}
+	}
+
 	private const int Positive = -1;
 	private const int Neative = -2;
 
@@ -44,6 +60,7 @@ public class NativeAlertAndroid : INativeAlert
 		builder.Call<AndroidJavaObject>("setCancelable", new object[] { true });
 		builder.Call<AndroidJavaObject>("setPositiveButton", new object[] { positiveButtonText, onClickHandler});
 		builder.Call<AndroidJavaObject>("setNegativeButton", new object[] { negativeButtonText, onClickHandler });
+		builder.Call<AndroidJavaObject>("setOnCancelListener", new object[] { new DialogOnCancelHandler(onClickHandler) });
 
 		activity.Call("runOnUiThread", new object[] { new AndroidJavaRunnable(() => {
 			builder.Call<AndroidJavaObject>("show", new object[] { });

@@ -25,7 +25,9 @@ namespace NativePlugins.Tests
 				Assert.Equal(("Leave the battle?", "Leave", "Stay"), (dialog.Message, dialog.PositiveButtonText, dialog.NegativeButtonText));
 				dialog.Tap(which);
 			}
-			Assert.Equal(new[] { 0, 1 }, answers);
+			alert.ShowAlert("Leave the battle?", "Leave", "Stay", answers.Add, false);
+			AlertDialog.OnScreen.PressBack();
+			Assert.Equal(new[] { 0, 1, 1 }, answers);
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 /*
  * Stand-in for android.app.AlertDialog and its Builder: show puts the dialog on the stand-in
- * screen, printed; the host taps one of its buttons, and the button's listener is called.
+ * screen, printed; the host taps one of its buttons, and the button's listener is called, or
+ * dismisses a cancelable one with the back button, and its cancel listener is called.
  */
 namespace Android
 {
@@ -19,6 +20,8 @@ namespace Android
 
 		private AndroidJavaProxy positiveListener;
 		private AndroidJavaProxy negativeListener;
+		private AndroidJavaProxy cancelListener;
+		private bool cancelable;
 
 		public string Message { get; private set; }
 
@@ -31,6 +34,15 @@ namespace Android
 			OnScreen = null;
 			var listener = which == BUTTON_POSITIVE ? positiveListener : negativeListener;
 			listener.Invoke("onClick", new object[] { this, which });
+		}
+
+		public void PressBack()
+		{
+			if (cancelable)
+			{
+				OnScreen = null;
+				cancelListener?.Invoke("onCancel", new object[] { this });
+			}
 		}
 
 		public class Builder
@@ -49,6 +61,13 @@ namespace Android
 
 			public Builder setCancelable(bool cancelable)
 			{
+				dialog.cancelable = cancelable;
+				return this;
+			}
+
+			public Builder setOnCancelListener(AndroidJavaProxy listener)
+			{
+				dialog.cancelListener = listener;
 				return this;
 			}
 
