@@ -63,8 +63,14 @@ namespace Audio
             {
                 // The asset sits inside the package file, so the descriptor is paired with its
                 // start offset and length to read just that slice.
-                player.Call("setDataSource", FD, afd.Call<long>("getStartOffset"), afd.Call<long>("getLength"));
-                afd.Call("close");
+                try
+                {
+                    player.Call("setDataSource", FD, afd.Call<long>("getStartOffset"), afd.Call<long>("getLength"));
+                }
+                finally
+                {
+                    afd.Call("close");
+                }
             }
 
             player.Call("setLooping", loop);

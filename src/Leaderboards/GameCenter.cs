@@ -161,6 +161,7 @@ namespace Leaderboards
 			}
 			else if (this.onAuthenticateWithUICompleted != null)
 			{
+				this.isWaitingForLoginViewController = false;
 				this.onAuthenticateWithUICompleted();
 				this.onAuthenticateWithUICompleted = null;
 			}

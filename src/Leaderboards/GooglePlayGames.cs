@@ -153,6 +153,7 @@ namespace Leaderboards
         public override void Dispose()
 		{
 			this.instanceObject.Call("disconnect");
+			this.instanceObject.Dispose();
 		}
 
 		public override void GenerateIdentityVerificationSignature()
