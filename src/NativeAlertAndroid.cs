@@ -36,12 +36,12 @@ public class NativeAlertAndroid : INativeAlert
 		// Back button or a tap outside the dialog: answered as the negative button.
 		public void onCancel(AndroidJavaObject dialog)
 		{
-			this.onClickHandler.onClick(dialog, Neative);
+			this.onClickHandler.onClick(dialog, Negative);
 		}
 	}
 
 	private const int Positive = -1;
-	private const int Neative = -2;
+	private const int Negative = -2;
 
 	public void ShowAlert(string message,
 						  string positiveButtonText,
