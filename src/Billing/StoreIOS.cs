@@ -183,18 +183,18 @@ namespace Billing
 
         public override void RequestPayment(string productId)
         {
-            IntPtr productIdStr = Plugins.Utils.StringUtils.AllocNativeUtf8FromString(productId);
-            IOSAppStoreBillingRequestPayment(productIdStr);
-            Marshal.FreeHGlobal(productIdStr);
+            IntPtr productIdPtr = Plugins.Utils.StringUtils.AllocNativeUtf8FromString(productId);
+            IOSAppStoreBillingRequestPayment(productIdPtr);
+            Marshal.FreeHGlobal(productIdPtr);
         }
 
         public override void FinalizeSuccessfulPayment(string productId, string transactionId)
         {
-            IntPtr productIdStr = Plugins.Utils.StringUtils.AllocNativeUtf8FromString(productId);
-            IntPtr transactionIdStr = Plugins.Utils.StringUtils.AllocNativeUtf8FromString(transactionId);
-            IOSAppStoreBillingFinalizePayment(productIdStr, transactionIdStr);
-            Marshal.FreeHGlobal(productIdStr);
-            Marshal.FreeHGlobal(transactionIdStr);
+            IntPtr productIdPtr = Plugins.Utils.StringUtils.AllocNativeUtf8FromString(productId);
+            IntPtr transactionIdPtr = Plugins.Utils.StringUtils.AllocNativeUtf8FromString(transactionId);
+            IOSAppStoreBillingFinalizePayment(productIdPtr, transactionIdPtr);
+            Marshal.FreeHGlobal(productIdPtr);
+            Marshal.FreeHGlobal(transactionIdPtr);
         }
 
         public override bool CanRestorePurchases()
