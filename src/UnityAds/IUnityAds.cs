@@ -82,7 +82,7 @@ namespace UnityAds
 		/// </summary>
 		static AndroidJavaClass unityAdsCls = new AndroidJavaClass("com.unity3d.ads.UnityAds");
 
-		AndroidJavaObject androidListner;
+		AndroidJavaObject androidListener;
 		Action<Action> beginInvokeOnMainThread;
 
 		public UnityAdsAndroid(Action<Action> beginInvokeOnMainThread)
@@ -100,32 +100,32 @@ namespace UnityAds
 		{
 			// The listener created here backs IsReady, ShowAd and GetPendingRewardPlacementId, so
 			// those calls depend on Initialize having run.
-			androidListner = new AndroidJavaObject("com.torralio.DeadAheadTactics.unityads.UnityAdsListner");
+			androidListener = new AndroidJavaObject("com.torralio.DeadAheadTactics.unityads.UnityAdsListner");
 			// The runnable carries no arguments; each time it fires, NativeCallback fetches the
 			// details of the latest event from the listener.
-			androidListner.Call("init", gameId, testMode, new AndroidJavaRunnable(NativeCallback));
+			androidListener.Call("init", gameId, testMode, new AndroidJavaRunnable(NativeCallback));
 		}
 
 		public override bool IsReady(string placementId)
 		{
-			return androidListner.Call<bool>("isReady", placementId);
+			return androidListener.Call<bool>("isReady", placementId);
 		}
 
 		public override void ShowAd(string placementId)
 		{
-			androidListner.Call("show", placementId);
+			androidListener.Call("show", placementId);
 		}
 
 		public override string GetPendingRewardPlacementId()
 		{
-			return androidListner.Call<string>("getPendingRewardPlacementId");
+			return androidListener.Call<string>("getPendingRewardPlacementId");
 		}
 
 		void NativeCallback()
 		{
 			// The data object is disposed when this block ends, so its strings are read out first
 			// and only those strings are captured by the scheduled lambdas.
-			using (var callbackData = androidListner.Call<AndroidJavaObject>("getCallbackData"))
+			using (var callbackData = androidListener.Call<AndroidJavaObject>("getCallbackData"))
 			{
 				var eventStr = callbackData.Get<string>("event");
 				var placement = callbackData.Get<string>("placement");
