@@ -99,7 +99,7 @@ namespace Leaderboards
 		private PlayGamesCallbackHandler callbackHandler;
 		private Action onUILoginCallback;
 		private string idToken;
-		private DateTime tokenIdExpireDate;
+		private DateTime idTokenExpireDate;
 
 		public GooglePlayGames(Action<Action> beginInvokeOnMainThread, Func<DateTime> datetimeProvider)
 		{
@@ -121,7 +121,7 @@ namespace Leaderboards
 		{
 			get
 			{
-				if (string.IsNullOrEmpty(this.idToken) || this.tokenIdExpireDate <= this.datetimeProvider())
+				if (string.IsNullOrEmpty(this.idToken) || this.idTokenExpireDate <= this.datetimeProvider())
 				{
 					return string.Empty;
 				}
@@ -189,10 +189,10 @@ namespace Leaderboards
             {
                 var payloadJson = ParseIdToken(newIdToken);
                 var exp = payloadJson.Value<int>("exp");
-                tokenIdExpireDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(exp);
+                idTokenExpireDate = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(exp);
                 var iat = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(payloadJson.Value<int>("iat"));
                 this.idToken = newIdToken;
-                Debug.LogFormat("New token received. exp: {0}. iat: {1}", tokenIdExpireDate, iat);
+                Debug.LogFormat("New token received. exp: {0}. iat: {1}", idTokenExpireDate, iat);
             }
 
 			if (this.TokenReceived != null)
