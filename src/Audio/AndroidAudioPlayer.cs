@@ -56,16 +56,15 @@ namespace Audio
 
             using (AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             using (AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject>("currentActivity"))
-            using (AndroidJavaObject resources = currentActivity.Call<AndroidJavaObject>("getResources"))
             using (AndroidJavaObject assets = currentActivity.Call<AndroidJavaObject>("getAssets"))
             using (AndroidJavaObject afd = assets.Call<AndroidJavaObject>("openFd", path))
-            using (AndroidJavaObject FD = afd.Call<AndroidJavaObject>("getFileDescriptor"))
+            using (AndroidJavaObject fileDescriptor = afd.Call<AndroidJavaObject>("getFileDescriptor"))
             {
                 // The asset sits inside the package file, so the descriptor is paired with its
                 // start offset and length to read just that slice.
                 try
                 {
-                    player.Call("setDataSource", FD, afd.Call<long>("getStartOffset"), afd.Call<long>("getLength"));
+                    player.Call("setDataSource", fileDescriptor, afd.Call<long>("getStartOffset"), afd.Call<long>("getLength"));
                 }
                 finally
                 {

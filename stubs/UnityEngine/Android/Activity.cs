@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Android side of the app: com.unity3d.player.UnityPlayer with its one
  * android.app.Activity, the package's assets (android.content.res.AssetManager and
- * AssetFileDescriptor, read from a folder on disk that the host sets) and its resources.
+ * AssetFileDescriptor, read from a folder on disk that the host sets).
  */
 namespace Android
 {
@@ -28,11 +28,6 @@ namespace Android
 			return new PackageManager();
 		}
 
-		public Resources getResources()
-		{
-			return new Resources();
-		}
-
 		public AssetManager getAssets()
 		{
 			return new AssetManager();
@@ -50,10 +45,6 @@ namespace Android
 		{
 			Environment.FailFast("NativeCrash");
 		}
-	}
-
-	public class Resources
-	{
 	}
 
 	public class AssetManager
