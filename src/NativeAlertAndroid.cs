@@ -50,9 +50,9 @@ public class NativeAlertAndroid : INativeAlert
 						  bool highlightNegativeButton)
 	{
 		AndroidJavaObject activity;
-		using (var UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
-			activity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+			activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 		}
 		var builder = new AndroidJavaObject("android.app.AlertDialog$Builder", new object[] { activity });
 		var onClickHandler = new DialogOnClickHandler(activity, builder, callback);

@@ -4,9 +4,9 @@ public class NativeCrashAndroid : INativeCrash
 {
 	public void Crash()
 	{
-		using (var UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 		{
-			using (var activity = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+			using (var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
 				activity.Call("NativeCrash");
 			}
